@@ -96,7 +96,7 @@ namespace gta_launcher.components.classes
                             }
                             Chromium.GetBrowser().ExecuteScriptAsync("post_progress_state('preparation')");
 
-                            var JSON = await DownloadActivity.GetParsedJSON(Client, new System.Uri("http://203.0.113.10/files/gamefiles.json"));
+                            var JSON = await DownloadActivity.GetParsedJSON(Client, new System.Uri(System.Configuration.ConfigurationManager.AppSettings["GameFilesUrl"]));
 
                             var AssemblyFolder = AppDomain.CurrentDomain.BaseDirectory;
                             var GameFolder = Path.Combine(AssemblyFolder, C_Settings.Settings.Gamepath);
