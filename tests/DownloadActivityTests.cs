@@ -45,7 +45,12 @@ namespace gta_launcher.tests
                     while (true)
                     {
                         var Context = await Listener.GetContextAsync();
-                        var Body = Served[Context.Request.Url.AbsolutePath];
+                        byte[] Body;
+                        if (!Served.TryGetValue(Context.Request.Url.AbsolutePath, out Body))
+                        {
+                            Context.Response.StatusCode = 404;
+                            Body = Encoding.UTF8.GetBytes("Not Found");
+                        }
                         Context.Response.ContentLength64 = Body.Length;
                         Context.Response.OutputStream.Write(Body, 0, Body.Length);
                         Context.Response.Close();
@@ -98,6 +103,9 @@ namespace gta_launcher.tests
                 Assert.Equal(Data.Length, Progress.Total);
                 Assert.Equal(Data, File.ReadAllBytes(FileName));
                 Assert.Equal("415d6e662118c229c6ad3f950c24702a", DownloadActivity.GetFileMD5Hash(Client, FileName));
+
+                await Assert.ThrowsAsync<HttpRequestException>(() => DownloadActivity.DownloadTaskAsync(Client, Files + "missing.bin", new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.None), Progress));
+                Assert.Equal(Data.Length, Progress.Total);
             }
             finally
             {

@@ -42,7 +42,7 @@ namespace gta_launcher.components.classes
         public static async Task DownloadTaskAsync(HttpClient Client, string Address, Stream Destination, IProgress<long> Progress)
         {
             using (Destination)
-            using (var Response = await Client.GetAsync(Address, HttpCompletionOption.ResponseHeadersRead))
+            using (var Response = (await Client.GetAsync(Address, HttpCompletionOption.ResponseHeadersRead)).EnsureSuccessStatusCode())
             using (var Source = await Response.Content.ReadAsStreamAsync())
             {
                 var Buffer = new byte[81920];

@@ -161,7 +161,7 @@ namespace gta_launcher.components.classes
                                 File.Delete(Path.Combine(GameFolder, "build.7z"));
                             }
                             Chromium.GetBrowser().ExecuteScriptAsync("post_progress_state('end')");
-                        });
+                        }).ContinueWith(Download => Chromium.GetBrowser().ExecuteScriptAsync("post_progress_state('error')"), TaskContinuationOptions.OnlyOnFaulted);
                     }
                     break;
             }
