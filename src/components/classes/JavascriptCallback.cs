@@ -107,13 +107,13 @@ namespace gta_launcher.components.classes
                             long BytesRead = 0;
 
                             Chromium.GetBrowser().ExecuteScriptAsync("post_progress_state('work')");
-                            foreach (dynamic Files in (IsPreparationDownload ? GameContent["ARCHIVE"] : GameContent["FILES"]))
+                            foreach (dynamic GameFile in (IsPreparationDownload ? GameContent["ARCHIVE"] : GameContent["FILES"]))
                             {
                                 if (IsPreparationDownload)
-                                    GameSize = Files["SIZE"];
+                                    GameSize = GameFile["SIZE"];
 
-                                string DirectoryName = Path.Combine(GameFolder, Files["DIRECTORY"]);
-                                string FileName = Path.Combine(DirectoryName, Files["NAME"]);
+                                string DirectoryName = Path.Combine(GameFolder, GameFile["DIRECTORY"]);
+                                string FileName = Path.Combine(DirectoryName, GameFile["NAME"]);
 
                                 if (!Directory.Exists(DirectoryName))
                                 {
@@ -135,21 +135,21 @@ namespace gta_launcher.components.classes
 
                                 if (FileObject.Exists)
                                 {
-                                    if (FileObject.Length == Files["SIZE"])
+                                    if (FileObject.Length == GameFile["SIZE"])
                                     {
-                                        if (!Files["CHECKSUM"])
+                                        if (!GameFile["CHECKSUM"])
                                         {
                                             ((IProgress<long>)ProgressHandler).Report(FileObject.Length);
                                             continue;
                                         }
-                                        else if (DownloadActivity.GetFileMD5Hash(Client, FileName) == Files["HASH"])
+                                        else if (DownloadActivity.GetFileMD5Hash(Client, FileName) == GameFile["HASH"])
                                         {
                                             ((IProgress<long>)ProgressHandler).Report(FileObject.Length);
                                             continue;
                                         }
                                     }
                                 }
-                                await DownloadActivity.DownloadTaskAsync(Client, (string)Files["ADDRESS"], new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.None), ProgressHandler);
+                                await DownloadActivity.DownloadTaskAsync(Client, (string)GameFile["ADDRESS"], new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.None), ProgressHandler);
                             }
                             if (IsPreparationDownload && File.Exists(Path.Combine(GameFolder, "build.7z")))
                             {
