@@ -96,13 +96,12 @@ namespace gta_launcher.components.classes
                             }
                             Chromium.GetBrowser().ExecuteScriptAsync("post_progress_state('preparation')");
 
-                            var JSON = await DownloadActivity.GetParsedJSON(Client, new System.Uri(System.Configuration.ConfigurationManager.AppSettings["GameFilesUrl"]));
+                            dynamic GameContent = await DownloadActivity.GetParsedJSON(Client, new System.Uri(System.Configuration.ConfigurationManager.AppSettings["GameFilesUrl"]));
 
                             var AssemblyFolder = AppDomain.CurrentDomain.BaseDirectory;
                             var GameFolder = Path.Combine(AssemblyFolder, C_Settings.Settings.Gamepath);
                             var IsPreparationDownload = !(Directory.Exists(GameFolder) && new DirectoryInfo(GameFolder).GetFiles().Length > 5);
 
-                            dynamic GameContent = JSON;
                             long GameSize = GameContent["GAMESIZE"];
                             long BytesRead = 0;
 
@@ -127,7 +126,7 @@ namespace gta_launcher.components.classes
                                     BytesRead += e;
                                     if (ProgressEventDelay < DateTime.Now)
                                     {
-                                        Chromium.GetBrowser().ExecuteScriptAsync(String.Format("post_progress('{0}', '{1}', '{2}')", ((float)BytesRead / (float)GameSize * 100).ToString("n0"), BytesRead / 1024 / 1024, GameSize / 1024 / 1024));
+                                        Chromium.GetBrowser().ExecuteScriptAsync(String.Format("post_progress('{0}', '{1}', '{2}')", ((float)BytesRead / GameSize * 100).ToString("n0"), BytesRead / 1024 / 1024, GameSize / 1024 / 1024));
                                         ProgressEventDelay = DateTime.Now + TimeSpan.FromMilliseconds(250);
                                     }
                                 };
